@@ -78,6 +78,13 @@ internal partial class Module1
     {
     }
 
+    internal static int WordBits;
+
+    static Module1()
+    {
+        SetDefaultWordBits();
+    }
+
     internal static void SetDefaultWordBits()
     {
         WordBits = 32;
@@ -299,7 +306,7 @@ internal partial class Module1
         xs /= As;
         zs /= As;
         bs /= As;
-        return 0.0 * (xs + zs + bs);
+        return xs + zs + bs;
     }
 
     internal static double Add(double a, double b)
@@ -347,7 +354,7 @@ internal partial class Module1
     {
         for (int i = 0; i < (int)GetSize((PointerVector*)((nint)parser + 472)); i++)
         {
-            DeleteExpressionTree(parser, *GetAt((PointerVector*)((nint)parser + 472), (uint)i));
+            DeleteExpressionTree(parser, (TParser1Wyrazenie*)*(int*)GetAt((PointerVector*)((nint)parser + 472), (uint)i));
         }
 
         Resize((PointerVector*)((nint)parser + 472), 0u);
@@ -372,12 +379,12 @@ internal partial class Module1
     {
         if (*(int*)((nint)wyr + 16) != 0)
         {
-            DeleteExpressionTree(parser, *(TParser1Wyrazenie**)((nint)wyr + 16));
+            DeleteExpressionTree(parser, (TParser1Wyrazenie*)*(int*)((nint)wyr + 16));
         }
 
         if (*(int*)((nint)wyr + 20) != 0)
         {
-            DeleteExpressionTree(parser, *(TParser1Wyrazenie**)((nint)wyr + 20));
+            DeleteExpressionTree(parser, (TParser1Wyrazenie*)*(int*)((nint)wyr + 20));
         }
 
         delete(wyr);
@@ -445,12 +452,31 @@ internal partial class Module1
         IntegrandSolverPointer = &hse;
     }
 
+    internal static unsafe delegate*<double, double> FunctionPointer;
+
+    internal static unsafe delegate*<delegate*<double, double>, double, double, int, double> IntegrandSolverPointer;
+
+    /// <summary>
+    /// The integral of f over [a, b] by the composite trapezoid rule with n steps.
+    /// </summary>
+    internal static unsafe double hse(delegate*<double, double> f, double a, double b, int n)
+    {
+        double h = (b - a) / n;
+        double sum = (f(a) + f(b)) / 2.0;
+        for (int i = 1; i < n; i++)
+        {
+            sum += f(a + i * h);
+        }
+
+        return sum * h;
+    }
+
     /// <summary>
     /// Visual styles must be enabled before any window is created, so both settings come before
     /// Form1 is constructed. Run blocks until the main form closes.
     /// </summary>
     [STAThread]
-    internal static int main(string[] args)
+    internal static int Main(string[] args)
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(defaultValue: false);
