@@ -534,7 +534,7 @@ internal partial class Module1
 
     internal static unsafe void Resize(DoubleVector* vector, uint _Newsize)
     {
-        hsy(vector, _Newsize, 0.0);
+        Resize(vector, _Newsize, 0.0);
     }
 
     internal static unsafe uint GetSize(DoubleVector* vector)
@@ -612,7 +612,7 @@ internal partial class Module1
     internal static unsafe void Resize(PointerVector* vector, uint _Newsize)
     {
         // New slots are filled with null pointers.
-        htu(vector, _Newsize, 0);
+        Resize(vector, _Newsize, 0);
     }
 
     internal static unsafe uint GetSize(PointerVector* vector)
@@ -634,32 +634,32 @@ internal partial class Module1
 
     internal static unsafe void ReleaseNodeBuffer(NodeBufferHolder* holder)
     {
-        hun((NodeBuffer*)holder);
+        DestroyBuffer((NodeBuffer*)holder);
     }
 
     internal static unsafe void ReleaseLinkBuffer(LinkBufferHolder* holder)
     {
-        huw((LinkBuffer*)holder);
+        DestroyBuffer((LinkBuffer*)holder);
     }
 
     internal static unsafe void ReleaseHandleBuffer(HandleBufferHolder* holder)
     {
-        hvh((HandleBuffer*)holder);
+        DestroyBuffer((HandleBuffer*)holder);
     }
 
     internal static unsafe void ReleaseSlotBuffer(SlotBufferHolder* holder)
     {
-        hvq((SlotBuffer*)holder);
+        DestroyBuffer((SlotBuffer*)holder);
     }
 
     internal static unsafe void ReleaseEntryBuffer(EntryBufferHolder* holder)
     {
-        hvz((EntryBuffer*)holder);
+        DestroyBuffer((EntryBuffer*)holder);
     }
 
     internal static unsafe void ReleaseIndexBuffer(IndexBufferHolder* holder)
     {
-        hwi((IndexBuffer*)holder);
+        DestroyBuffer((IndexBuffer*)holder);
     }
 
     /// <summary>
@@ -707,8 +707,8 @@ internal partial class Module1
 
     /// <summary>
     /// Starts with all three pointers null so that the list is valid even when nothing is
-    /// allocated. It returns true only when a nonzero capacity was requested. A request above the
-    /// limit from hwk goes to hwm and allocates nothing.
+    /// allocated. It returns true only when a nonzero capacity was requested. A request above
+    /// MaxSize goes to ThrowVectorTooLong and allocates nothing.
     /// </summary>
     internal static unsafe bool InitializeBuffer(Point2DVector* vector, uint _Capacity)
     {
@@ -717,13 +717,13 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
         if (_Capacity != 0)
         {
-            if (hwk(vector) < _Capacity)
+            if (MaxSize(vector) < _Capacity)
             {
-                hwm();
+                ThrowVectorTooLong();
             }
             else
             {
-                *(int*)((nint)vector + 12) = (int)hwp((PointerRelayA*)((nint)vector + 8), _Capacity);
+                *(int*)((nint)vector + 12) = (int)Allocate((PointerRelayA*)((nint)vector + 8), _Capacity);
                 *(int*)((nint)vector + 16) = *(int*)((nint)vector + 12);
                 *(int*)((nint)vector + 20) = *(int*)((nint)vector + 12) + 16 * (int)_Capacity;
             }
@@ -736,7 +736,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyRange(Point2DVector* vector, SizedBlock16* _First, SizedBlock16* _Last)
     {
-        iaw(_First, _Last, (PointerRelayA*)((nint)vector + 8));
+        Destroy(_First, _Last, (PointerRelayA*)((nint)vector + 8));
     }
 
     /// <summary>
@@ -749,7 +749,7 @@ internal partial class Module1
         if (0 != *(int*)((nint)vector + 12))
         {
             DestroyRange(vector, (SizedBlock16*)(*(int*)((nint)vector + 12)), (SizedBlock16*)(*(int*)((nint)vector + 16)));
-            hwo((PointerRelayA*)((nint)vector + 8), (SizedBlock16*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
+            Deallocate((PointerRelayA*)((nint)vector + 8), (SizedBlock16*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
         }
 
         *(int*)((nint)vector + 12) = 0;
@@ -763,7 +763,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe SizedBlock16* FillRange(Point2DVector* vector, SizedBlock16* _Ptr, uint _Count, SizedBlock16* _Val)
     {
-        iax(_Ptr, _Count, _Val, (PointerRelayA*)((nint)vector + 8));
+        UninitializedFill(_Ptr, _Count, _Val, (PointerRelayA*)((nint)vector + 8));
         return (SizedBlock16*)((int*)_Ptr + 4 * (int)_Count);
     }
 
@@ -785,7 +785,7 @@ internal partial class Module1
 
     internal static unsafe DoubleVectorIterator* GetEnd(DoubleVector* vector, DoubleVectorIterator* buf)
     {
-        hyk(buf, (double*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
+        InitializeIterator(buf, (double*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
         DoubleVectorIterator* result = buf;
         return result;
     }
@@ -797,13 +797,13 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
         if (_Capacity != 0)
         {
-            if (hws(vector) < _Capacity)
+            if (MaxSize(vector) < _Capacity)
             {
-                hww();
+                ThrowVectorTooLong();
             }
             else
             {
-                *(int*)((nint)vector + 12) = (int)hwz((PointerRelayB*)((nint)vector + 8), _Capacity);
+                *(int*)((nint)vector + 12) = (int)Allocate((PointerRelayB*)((nint)vector + 8), _Capacity);
                 *(int*)((nint)vector + 16) = *(int*)((nint)vector + 12);
                 *(int*)((nint)vector + 20) = *(int*)((nint)vector + 12) + 8 * (int)_Capacity;
             }
@@ -818,8 +818,8 @@ internal partial class Module1
     {
         if (0 != *(int*)((nint)vector + 12))
         {
-            hwu(vector, (double*)(*(int*)((nint)vector + 12)), (double*)(*(int*)((nint)vector + 16)));
-            hwy((PointerRelayB*)((nint)vector + 8), (double*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 3));
+            DestroyRange(vector, (double*)(*(int*)((nint)vector + 12)), (double*)(*(int*)((nint)vector + 16)));
+            Deallocate((PointerRelayB*)((nint)vector + 8), (double*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 3));
         }
 
         *(int*)((nint)vector + 12) = 0;
@@ -829,7 +829,7 @@ internal partial class Module1
 
     internal static unsafe double* FillRange(DoubleVector* vector, double* _Ptr, uint _Count, double* _Val)
     {
-        iay(_Ptr, _Count, _Val, (PointerRelayB*)((nint)vector + 8));
+        UninitializedFill(_Ptr, _Count, _Val, (PointerRelayB*)((nint)vector + 8));
         // Two 4-byte steps make one double.
         return (double*)((int*)_Ptr + 2 * (int)_Count);
     }
@@ -846,13 +846,13 @@ internal partial class Module1
 
     internal static unsafe Point2DIterator* InitializeIterator(Point2DIterator* buf, SizedBlock16* _Ptr, std._Container_base_aux* _Pvector)
     {
-        hxa((VectorIteratorBase*)buf, _Ptr, _Pvector);
+        InitializeIterator((VectorIteratorBase*)buf, _Ptr, _Pvector);
         return buf;
     }
 
     internal static unsafe Point2DIterator* AdvanceIterator(Point2DIterator* iterator, int _Off)
     {
-        hxb((VectorIteratorBase*)iterator, _Off);
+        AdvanceIterator((VectorIteratorBase*)iterator, _Off);
         Point2DIterator* result = iterator;
         return result;
     }
@@ -865,7 +865,7 @@ internal partial class Module1
 
     internal static unsafe ParserVariableIterator* GetEnd(ParserVariableVector* vector, ParserVariableIterator* buf)
     {
-        hyn(buf, (TParserZmiena*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
+        InitializeIterator(buf, (TParserZmiena*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
         ParserVariableIterator* result = buf;
         return result;
     }
@@ -877,13 +877,13 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
         if (_Capacity != 0)
         {
-            if (hxe(vector) < _Capacity)
+            if (MaxSize(vector) < _Capacity)
             {
-                hxh();
+                ThrowVectorTooLong();
             }
             else
             {
-                *(int*)((nint)vector + 12) = (int)hxk((PointerRelayC*)((nint)vector + 8), _Capacity);
+                *(int*)((nint)vector + 12) = (int)Allocate((PointerRelayC*)((nint)vector + 8), _Capacity);
                 *(int*)((nint)vector + 16) = *(int*)((nint)vector + 12);
                 *(int*)((nint)vector + 20) = *(int*)((nint)vector + 12) + 24 * (int)_Capacity;
             }
@@ -898,8 +898,8 @@ internal partial class Module1
     {
         if (0 != *(int*)((nint)vector + 12))
         {
-            hxf(vector, (TParserZmiena*)(*(int*)((nint)vector + 12)), (TParserZmiena*)(*(int*)((nint)vector + 16)));
-            hxj((PointerRelayC*)((nint)vector + 8), (TParserZmiena*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) / 24));
+            DestroyRange(vector, (TParserZmiena*)(*(int*)((nint)vector + 12)), (TParserZmiena*)(*(int*)((nint)vector + 16)));
+            Deallocate((PointerRelayC*)((nint)vector + 8), (TParserZmiena*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) / 24));
         }
 
         *(int*)((nint)vector + 12) = 0;
@@ -909,7 +909,7 @@ internal partial class Module1
 
     internal static unsafe TParserZmiena* FillRange(ParserVariableVector* vector, TParserZmiena* _Ptr, uint _Count, TParserZmiena* _Val)
     {
-        iaz(_Ptr, _Count, _Val, (PointerRelayC*)((nint)vector + 8));
+        UninitializedFill(_Ptr, _Count, _Val, (PointerRelayC*)((nint)vector + 8));
         // Six 4-byte steps make one 24-byte variable record.
         return (TParserZmiena*)((int*)_Ptr + 6 * (int)_Count);
     }
@@ -932,7 +932,7 @@ internal partial class Module1
 
     internal static unsafe OneArgFunctionIterator* GetEnd(OneArgFunctionVector* vector, OneArgFunctionIterator* buf)
     {
-        hyq(buf, (TParserFunkcja1P*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
+        InitializeIterator(buf, (TParserFunkcja1P*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
         OneArgFunctionIterator* result = buf;
         return result;
     }
@@ -944,13 +944,13 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
         if (_Capacity != 0)
         {
-            if (hxm(vector) < _Capacity)
+            if (MaxSize(vector) < _Capacity)
             {
-                hxp();
+                ThrowVectorTooLong();
             }
             else
             {
-                *(int*)((nint)vector + 12) = (int)hxs((PointerRelayD*)((nint)vector + 8), _Capacity);
+                *(int*)((nint)vector + 12) = (int)Allocate((PointerRelayD*)((nint)vector + 8), _Capacity);
                 *(int*)((nint)vector + 16) = *(int*)((nint)vector + 12);
                 *(int*)((nint)vector + 20) = *(int*)((nint)vector + 12) + 16 * (int)_Capacity;
             }
@@ -965,8 +965,8 @@ internal partial class Module1
     {
         if (0 != *(int*)((nint)vector + 12))
         {
-            hxn(vector, (TParserFunkcja1P*)(*(int*)((nint)vector + 12)), (TParserFunkcja1P*)(*(int*)((nint)vector + 16)));
-            hxr((PointerRelayD*)((nint)vector + 8), (TParserFunkcja1P*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
+            DestroyRange(vector, (TParserFunkcja1P*)(*(int*)((nint)vector + 12)), (TParserFunkcja1P*)(*(int*)((nint)vector + 16)));
+            Deallocate((PointerRelayD*)((nint)vector + 8), (TParserFunkcja1P*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
         }
 
         *(int*)((nint)vector + 12) = 0;
@@ -976,7 +976,7 @@ internal partial class Module1
 
     internal static unsafe TParserFunkcja1P* FillRange(OneArgFunctionVector* vector, TParserFunkcja1P* _Ptr, uint _Count, TParserFunkcja1P* _Val)
     {
-        iba(_Ptr, _Count, _Val, (PointerRelayD*)((nint)vector + 8));
+        UninitializedFill(_Ptr, _Count, _Val, (PointerRelayD*)((nint)vector + 8));
         return (TParserFunkcja1P*)((int*)_Ptr + 4 * (int)_Count);
     }
 
@@ -998,7 +998,7 @@ internal partial class Module1
 
     internal static unsafe TwoArgFunctionIterator* GetEnd(TwoArgFunctionVector* vector, TwoArgFunctionIterator* buf)
     {
-        hyt(buf, (TParserFunkcja2P*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
+        InitializeIterator(buf, (TParserFunkcja2P*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
         TwoArgFunctionIterator* result = buf;
         return result;
     }
@@ -1010,13 +1010,13 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
         if (_Capacity != 0)
         {
-            if (hxu(vector) < _Capacity)
+            if (MaxSize(vector) < _Capacity)
             {
-                hxx();
+                ThrowVectorTooLong();
             }
             else
             {
-                *(int*)((nint)vector + 12) = (int)hya((PointerRelayE*)((nint)vector + 8), _Capacity);
+                *(int*)((nint)vector + 12) = (int)Allocate((PointerRelayE*)((nint)vector + 8), _Capacity);
                 *(int*)((nint)vector + 16) = *(int*)((nint)vector + 12);
                 *(int*)((nint)vector + 20) = *(int*)((nint)vector + 12) + 16 * (int)_Capacity;
             }
@@ -1031,8 +1031,8 @@ internal partial class Module1
     {
         if (0 != *(int*)((nint)vector + 12))
         {
-            hxv(vector, (TParserFunkcja2P*)(*(int*)((nint)vector + 12)), (TParserFunkcja2P*)(*(int*)((nint)vector + 16)));
-            hxz((PointerRelayE*)((nint)vector + 8), (TParserFunkcja2P*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
+            DestroyRange(vector, (TParserFunkcja2P*)(*(int*)((nint)vector + 12)), (TParserFunkcja2P*)(*(int*)((nint)vector + 16)));
+            Deallocate((PointerRelayE*)((nint)vector + 8), (TParserFunkcja2P*)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
         }
 
         *(int*)((nint)vector + 12) = 0;
@@ -1042,7 +1042,7 @@ internal partial class Module1
 
     internal static unsafe TParserFunkcja2P* FillRange(TwoArgFunctionVector* vector, TParserFunkcja2P* _Ptr, uint _Count, TParserFunkcja2P* _Val)
     {
-        ibb(_Ptr, _Count, _Val, (PointerRelayE*)((nint)vector + 8));
+        UninitializedFill(_Ptr, _Count, _Val, (PointerRelayE*)((nint)vector + 8));
         return (TParserFunkcja2P*)((int*)_Ptr + 4 * (int)_Count);
     }
 
@@ -1064,7 +1064,7 @@ internal partial class Module1
 
     internal static unsafe PointerIterator* GetEnd(PointerVector* vector, PointerIterator* buf)
     {
-        hyw(buf, (TParser1Wyrazenie**)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
+        InitializeIterator(buf, (TParser1Wyrazenie**)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
         PointerIterator* result = buf;
         return result;
     }
@@ -1076,13 +1076,13 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
         if (_Capacity != 0)
         {
-            if (hyc(vector) < _Capacity)
+            if (MaxSize(vector) < _Capacity)
             {
-                hyg();
+                ThrowVectorTooLong();
             }
             else
             {
-                *(int*)((nint)vector + 12) = (int)hyj((PointerRelayF*)((nint)vector + 8), _Capacity);
+                *(int*)((nint)vector + 12) = (int)Allocate((PointerRelayF*)((nint)vector + 8), _Capacity);
                 *(int*)((nint)vector + 16) = *(int*)((nint)vector + 12);
                 *(int*)((nint)vector + 20) = *(int*)((nint)vector + 12) + 4 * (int)_Capacity;
             }
@@ -1097,8 +1097,8 @@ internal partial class Module1
     {
         if (0 != *(int*)((nint)vector + 12))
         {
-            hye(vector, (TParser1Wyrazenie**)(*(int*)((nint)vector + 12)), (TParser1Wyrazenie**)(*(int*)((nint)vector + 16)));
-            hyi((PointerRelayF*)((nint)vector + 8), (TParser1Wyrazenie**)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 2));
+            DestroyRange(vector, (TParser1Wyrazenie**)(*(int*)((nint)vector + 12)), (TParser1Wyrazenie**)(*(int*)((nint)vector + 16)));
+            Deallocate((PointerRelayF*)((nint)vector + 8), (TParser1Wyrazenie**)(*(int*)((nint)vector + 12)), (uint)((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 2));
         }
 
         *(int*)((nint)vector + 12) = 0;
@@ -1108,7 +1108,7 @@ internal partial class Module1
 
     internal static unsafe TParser1Wyrazenie** FillRange(PointerVector* vector, TParser1Wyrazenie** _Ptr, uint _Count, TParser1Wyrazenie** _Val)
     {
-        ibc(_Ptr, _Count, _Val, (PointerRelayF*)((nint)vector + 8));
+        UninitializedFill(_Ptr, _Count, _Val, (PointerRelayF*)((nint)vector + 8));
         // One 4-byte step per element, matching the 4-byte pointer slots counted with >> 2.
         return (TParser1Wyrazenie**)((int*)_Ptr + (int)_Count);
     }

@@ -4,177 +4,152 @@ using System;
 // iterators and bases, and std::string's c_str, char_traits::length and out-of-range error.
 internal partial class Module1
 {
-    internal static unsafe uint hwk(Point2DVector* vector)
+    internal static unsafe uint MaxSize(Point2DVector* vector)
     {
         return 0x7FFFFFFF / 16;
     }
 
-    internal static unsafe uint hws(DoubleVector* vector)
+    internal static unsafe uint MaxSize(DoubleVector* vector)
     {
         return 0x7FFFFFFF / 8;
     }
 
-    internal static unsafe uint hxe(ParserVariableVector* vector)
+    internal static unsafe uint MaxSize(ParserVariableVector* vector)
     {
         return 0x7FFFFFFF / 24;
     }
 
-    internal static unsafe uint hxm(OneArgFunctionVector* vector)
+    internal static unsafe uint MaxSize(OneArgFunctionVector* vector)
     {
         return 0x7FFFFFFF / 16;
     }
 
-    internal static unsafe uint hxu(TwoArgFunctionVector* vector)
+    internal static unsafe uint MaxSize(TwoArgFunctionVector* vector)
     {
         return 0x7FFFFFFF / 16;
     }
 
-    internal static unsafe uint hyc(PointerVector* vector)
+    internal static unsafe uint MaxSize(PointerVector* vector)
     {
         return 0x7FFFFFFF / 4;
     }
 
-    internal static void hwm()
+    internal static void ThrowVectorTooLong()
     {
         throw new InvalidOperationException("vector<T> too long");
     }
 
-    internal static void hww()
-    {
-        throw new InvalidOperationException("vector<T> too long");
-    }
-
-    internal static void hxh()
-    {
-        throw new InvalidOperationException("vector<T> too long");
-    }
-
-    internal static void hxp()
-    {
-        throw new InvalidOperationException("vector<T> too long");
-    }
-
-    internal static void hxx()
-    {
-        throw new InvalidOperationException("vector<T> too long");
-    }
-
-    internal static void hyg()
-    {
-        throw new InvalidOperationException("vector<T> too long");
-    }
-
-    internal static unsafe SizedBlock16* hwp(PointerRelayA* relay, uint _Count)
+    internal static unsafe SizedBlock16* Allocate(PointerRelayA* relay, uint _Count)
     {
         return (SizedBlock16*)@new(_Count * 16);
     }
 
-    internal static unsafe double* hwz(PointerRelayB* relay, uint _Count)
+    internal static unsafe double* Allocate(PointerRelayB* relay, uint _Count)
     {
         return (double*)@new(_Count * 8);
     }
 
-    internal static unsafe TParserZmiena* hxk(PointerRelayC* relay, uint _Count)
+    internal static unsafe TParserZmiena* Allocate(PointerRelayC* relay, uint _Count)
     {
         return (TParserZmiena*)@new(_Count * 24);
     }
 
-    internal static unsafe TParserFunkcja1P* hxs(PointerRelayD* relay, uint _Count)
+    internal static unsafe TParserFunkcja1P* Allocate(PointerRelayD* relay, uint _Count)
     {
         return (TParserFunkcja1P*)@new(_Count * 16);
     }
 
-    internal static unsafe TParserFunkcja2P* hya(PointerRelayE* relay, uint _Count)
+    internal static unsafe TParserFunkcja2P* Allocate(PointerRelayE* relay, uint _Count)
     {
         return (TParserFunkcja2P*)@new(_Count * 16);
     }
 
-    internal static unsafe TParser1Wyrazenie** hyj(PointerRelayF* relay, uint _Count)
+    internal static unsafe TParser1Wyrazenie** Allocate(PointerRelayF* relay, uint _Count)
     {
         return (TParser1Wyrazenie**)@new(_Count * 4);
     }
 
-    internal static unsafe void hwo(PointerRelayA* relay, SizedBlock16* _Ptr, uint _Count)
+    internal static unsafe void Deallocate(PointerRelayA* relay, SizedBlock16* _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
 
-    internal static unsafe void hwy(PointerRelayB* relay, double* _Ptr, uint _Count)
+    internal static unsafe void Deallocate(PointerRelayB* relay, double* _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
 
-    internal static unsafe void hxj(PointerRelayC* relay, TParserZmiena* _Ptr, uint _Count)
+    internal static unsafe void Deallocate(PointerRelayC* relay, TParserZmiena* _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
 
-    internal static unsafe void hxr(PointerRelayD* relay, TParserFunkcja1P* _Ptr, uint _Count)
+    internal static unsafe void Deallocate(PointerRelayD* relay, TParserFunkcja1P* _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
 
-    internal static unsafe void hxz(PointerRelayE* relay, TParserFunkcja2P* _Ptr, uint _Count)
+    internal static unsafe void Deallocate(PointerRelayE* relay, TParserFunkcja2P* _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
 
-    internal static unsafe void hyi(PointerRelayF* relay, TParser1Wyrazenie** _Ptr, uint _Count)
+    internal static unsafe void Deallocate(PointerRelayF* relay, TParser1Wyrazenie** _Ptr, uint _Count)
     {
         delete(_Ptr);
     }
 
     // The elements of all six vectors are plain data: destroying a range has nothing to run.
-    internal static unsafe void iaw(SizedBlock16* _First, SizedBlock16* _Last, PointerRelayA* relay)
+    internal static unsafe void Destroy(SizedBlock16* _First, SizedBlock16* _Last, PointerRelayA* relay)
     {
     }
 
-    internal static unsafe void hwu(DoubleVector* vector, double* _First, double* _Last)
+    internal static unsafe void DestroyRange(DoubleVector* vector, double* _First, double* _Last)
     {
     }
 
-    internal static unsafe void hxf(ParserVariableVector* vector, TParserZmiena* _First, TParserZmiena* _Last)
+    internal static unsafe void DestroyRange(ParserVariableVector* vector, TParserZmiena* _First, TParserZmiena* _Last)
     {
     }
 
-    internal static unsafe void hxn(OneArgFunctionVector* vector, TParserFunkcja1P* _First, TParserFunkcja1P* _Last)
+    internal static unsafe void DestroyRange(OneArgFunctionVector* vector, TParserFunkcja1P* _First, TParserFunkcja1P* _Last)
     {
     }
 
-    internal static unsafe void hxv(TwoArgFunctionVector* vector, TParserFunkcja2P* _First, TParserFunkcja2P* _Last)
+    internal static unsafe void DestroyRange(TwoArgFunctionVector* vector, TParserFunkcja2P* _First, TParserFunkcja2P* _Last)
     {
     }
 
-    internal static unsafe void hye(PointerVector* vector, TParser1Wyrazenie** _First, TParser1Wyrazenie** _Last)
+    internal static unsafe void DestroyRange(PointerVector* vector, TParser1Wyrazenie** _First, TParser1Wyrazenie** _Last)
     {
     }
 
-    internal static unsafe void iax(SizedBlock16* _First, uint _Count, SizedBlock16* _Val, PointerRelayA* relay)
+    internal static unsafe void UninitializedFill(SizedBlock16* _First, uint _Count, SizedBlock16* _Val, PointerRelayA* relay)
     {
         FillBytes(_First, _Count, _Val, 16);
     }
 
-    internal static unsafe void iay(double* _First, uint _Count, double* _Val, PointerRelayB* relay)
+    internal static unsafe void UninitializedFill(double* _First, uint _Count, double* _Val, PointerRelayB* relay)
     {
         FillBytes(_First, _Count, _Val, 8);
     }
 
-    internal static unsafe void iaz(TParserZmiena* _First, uint _Count, TParserZmiena* _Val, PointerRelayC* relay)
+    internal static unsafe void UninitializedFill(TParserZmiena* _First, uint _Count, TParserZmiena* _Val, PointerRelayC* relay)
     {
         FillBytes(_First, _Count, _Val, 24);
     }
 
-    internal static unsafe void iba(TParserFunkcja1P* _First, uint _Count, TParserFunkcja1P* _Val, PointerRelayD* relay)
+    internal static unsafe void UninitializedFill(TParserFunkcja1P* _First, uint _Count, TParserFunkcja1P* _Val, PointerRelayD* relay)
     {
         FillBytes(_First, _Count, _Val, 16);
     }
 
-    internal static unsafe void ibb(TParserFunkcja2P* _First, uint _Count, TParserFunkcja2P* _Val, PointerRelayE* relay)
+    internal static unsafe void UninitializedFill(TParserFunkcja2P* _First, uint _Count, TParserFunkcja2P* _Val, PointerRelayE* relay)
     {
         FillBytes(_First, _Count, _Val, 16);
     }
 
-    internal static unsafe void ibc(TParser1Wyrazenie** _First, uint _Count, TParser1Wyrazenie** _Val, PointerRelayF* relay)
+    internal static unsafe void UninitializedFill(TParser1Wyrazenie** _First, uint _Count, TParser1Wyrazenie** _Val, PointerRelayF* relay)
     {
         FillBytes(_First, _Count, _Val, 4);
     }
@@ -190,69 +165,69 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void hxa(VectorIteratorBase* iterator, SizedBlock16* _Ptr, std._Container_base_aux* _Pvector)
+    internal static unsafe void InitializeIterator(VectorIteratorBase* iterator, SizedBlock16* _Ptr, std._Container_base_aux* _Pvector)
     {
         ResetIterator((std._Iterator_base_aux*)iterator);
         BindIterator((std._Iterator_base_aux*)iterator, _Pvector);
         *(int*)((nint)iterator + 4) = (int)_Ptr;
     }
 
-    internal static unsafe void hxb(VectorIteratorBase* iterator, int _Off)
+    internal static unsafe void AdvanceIterator(VectorIteratorBase* iterator, int _Off)
     {
         *(int*)((nint)iterator + 4) += _Off * 16;
     }
 
-    internal static unsafe void hyk(DoubleVectorIterator* iterator, double* _Ptr, std._Container_base_aux* _Pvector)
+    internal static unsafe void InitializeIterator(DoubleVectorIterator* iterator, double* _Ptr, std._Container_base_aux* _Pvector)
     {
-        hxa((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
+        InitializeIterator((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
     }
 
-    internal static unsafe void hyn(ParserVariableIterator* iterator, TParserZmiena* _Ptr, std._Container_base_aux* _Pvector)
+    internal static unsafe void InitializeIterator(ParserVariableIterator* iterator, TParserZmiena* _Ptr, std._Container_base_aux* _Pvector)
     {
-        hxa((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
+        InitializeIterator((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
     }
 
-    internal static unsafe void hyq(OneArgFunctionIterator* iterator, TParserFunkcja1P* _Ptr, std._Container_base_aux* _Pvector)
+    internal static unsafe void InitializeIterator(OneArgFunctionIterator* iterator, TParserFunkcja1P* _Ptr, std._Container_base_aux* _Pvector)
     {
-        hxa((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
+        InitializeIterator((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
     }
 
-    internal static unsafe void hyt(TwoArgFunctionIterator* iterator, TParserFunkcja2P* _Ptr, std._Container_base_aux* _Pvector)
+    internal static unsafe void InitializeIterator(TwoArgFunctionIterator* iterator, TParserFunkcja2P* _Ptr, std._Container_base_aux* _Pvector)
     {
-        hxa((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
+        InitializeIterator((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
     }
 
-    internal static unsafe void hyw(PointerIterator* iterator, TParser1Wyrazenie** _Ptr, std._Container_base_aux* _Pvector)
+    internal static unsafe void InitializeIterator(PointerIterator* iterator, TParser1Wyrazenie** _Ptr, std._Container_base_aux* _Pvector)
     {
-        hxa((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
+        InitializeIterator((VectorIteratorBase*)iterator, (SizedBlock16*)_Ptr, _Pvector);
     }
 
-    internal static unsafe void hun(NodeBuffer* buffer)
-    {
-        ReleaseAux(buffer);
-    }
-
-    internal static unsafe void huw(LinkBuffer* buffer)
+    internal static unsafe void DestroyBuffer(NodeBuffer* buffer)
     {
         ReleaseAux(buffer);
     }
 
-    internal static unsafe void hvh(HandleBuffer* buffer)
+    internal static unsafe void DestroyBuffer(LinkBuffer* buffer)
     {
         ReleaseAux(buffer);
     }
 
-    internal static unsafe void hvq(SlotBuffer* buffer)
+    internal static unsafe void DestroyBuffer(HandleBuffer* buffer)
     {
         ReleaseAux(buffer);
     }
 
-    internal static unsafe void hvz(EntryBuffer* buffer)
+    internal static unsafe void DestroyBuffer(SlotBuffer* buffer)
     {
         ReleaseAux(buffer);
     }
 
-    internal static unsafe void hwi(IndexBuffer* buffer)
+    internal static unsafe void DestroyBuffer(EntryBuffer* buffer)
+    {
+        ReleaseAux(buffer);
+    }
+
+    internal static unsafe void DestroyBuffer(IndexBuffer* buffer)
     {
         ReleaseAux(buffer);
     }
@@ -272,12 +247,12 @@ internal partial class Module1
         *(int*)vector = (int)AttachContainer((std._Aux_cont*)@new(4), vector);
     }
 
-    internal static unsafe void hsy(DoubleVector* vector, uint _Newsize, double _Val)
+    internal static unsafe void Resize(DoubleVector* vector, uint _Newsize, double _Val)
     {
         ResizeVector(vector, _Newsize, 8, &_Val);
     }
 
-    internal static unsafe void htu(PointerVector* vector, uint _Newsize, int _Val)
+    internal static unsafe void Resize(PointerVector* vector, uint _Newsize, int _Val)
     {
         ResizeVector(vector, _Newsize, 4, &_Val);
     }

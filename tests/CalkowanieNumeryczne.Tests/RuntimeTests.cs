@@ -17,9 +17,9 @@ public unsafe class RuntimeTests
     {
         DoubleVector* doubles = NewVector<DoubleVector>();
         Module1.InitializeBuffer(doubles, 2);
-        Module1.hsy(doubles, 2, 1.5);
+        Module1.Resize(doubles, 2, 1.5);
         *Module1.GetAt(doubles, 1) = 3.0;
-        Module1.hsy(doubles, 5, 2.5);
+        Module1.Resize(doubles, 5, 2.5);
         Assert.Equal(new[] { 1.5, 3.0, 2.5, 2.5, 2.5 }, new[] { *Module1.GetAt(doubles, 0), *Module1.GetAt(doubles, 1), *Module1.GetAt(doubles, 2), *Module1.GetAt(doubles, 3), *Module1.GetAt(doubles, 4) });
         Assert.True(Module1.GetCount(doubles) >= 5);
         Module1.Resize(doubles, 1);
@@ -28,7 +28,7 @@ public unsafe class RuntimeTests
 
         PointerVector* pointers = NewVector<PointerVector>();
         Module1.InitializeBuffer(pointers, 1);
-        Module1.htu(pointers, 1, 7);
+        Module1.Resize(pointers, 1, 7);
         Module1.Resize(pointers, 3);
         Assert.Equal(new[] { 7, 0, 0 }, new[] { *(int*)Module1.GetAt(pointers, 0), *(int*)Module1.GetAt(pointers, 1), *(int*)Module1.GetAt(pointers, 2) });
         Module1.Resize(pointers, 0);
