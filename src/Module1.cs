@@ -341,7 +341,7 @@ internal partial class Module1
 
     internal static unsafe TParserZmiena* AddVariable(TParser* parser, sbyte* p)
     {
-        TParserZmiena* result = hrl(parser, p, 1);
+        TParserZmiena* result = FindVariable(parser, p, 1);
         return result;
     }
 
@@ -397,28 +397,28 @@ internal partial class Module1
     /// </summary>
     internal static unsafe double ParseExpression(TParser* parser)
     {
-        hrd(parser);
-        double value = hrq(parser);
+        BeginChain(parser);
+        double value = ParseTerm(parser);
         while (true)
         {
             switch (*(int*)((nint)parser + 568))
             {
                 case 43:
-                    hro(parser);
-                    hrh(parser, &Add);
-                    value += hrq(parser);
+                    ReadToken(parser);
+                    RecordOperator(parser, &Add);
+                    value += ParseTerm(parser);
                     continue;
                 case 45:
-                    hro(parser);
-                    hrh(parser, &Subtract);
-                    value -= hrq(parser);
+                    ReadToken(parser);
+                    RecordOperator(parser, &Subtract);
+                    value -= ParseTerm(parser);
                     continue;
             }
 
             break;
         }
 
-        hre(parser);
+        EndChain(parser);
         return value;
     }
 
@@ -449,7 +449,7 @@ internal partial class Module1
 
     internal static unsafe void RegisterIntegrator()
     {
-        IntegrandSolverPointer = &hse;
+        IntegrandSolverPointer = &IntegrateTrapezoid;
     }
 
     internal static unsafe delegate*<double, double> FunctionPointer;
@@ -459,7 +459,7 @@ internal partial class Module1
     /// <summary>
     /// The integral of f over [a, b] by the composite trapezoid rule with n steps.
     /// </summary>
-    internal static unsafe double hse(delegate*<double, double> f, double a, double b, int n)
+    internal static unsafe double IntegrateTrapezoid(delegate*<double, double> f, double a, double b, int n)
     {
         double h = (b - a) / n;
         double sum = (f(a) + f(b)) / 2.0;
@@ -491,11 +491,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Compares the whole buffer with a string whose length comes from cxc.
+    /// Compares the whole buffer with a string whose length comes from StringLength.
     /// </summary>
     internal static unsafe int CompareBuffer(StringBuffer* buffer, sbyte* _Ptr)
     {
-        int result = CompareBuffer(buffer, 0u, (uint)(*(int*)((nint)buffer + 20)), _Ptr, cxc(_Ptr));
+        int result = CompareBuffer(buffer, 0u, (uint)(*(int*)((nint)buffer + 20)), _Ptr, StringLength(_Ptr));
         return result;
     }
 
@@ -664,13 +664,13 @@ internal partial class Module1
 
     /// <summary>
     /// Compares up to _N0 characters of the buffer, starting at _Off, with _Count bytes at _Ptr.
-    /// The int at offset 20 is the buffer length, and an _Off past that length goes to cys().
+    /// The int at offset 20 is the buffer length, and an _Off past that length goes to ThrowInvalidPosition().
     /// </summary>
     internal static unsafe int CompareBuffer(StringBuffer* buffer, uint _Off, uint _N0, sbyte* _Ptr, uint _Count)
     {
         if ((uint)(*(int*)((nint)buffer + 20)) < _Off)
         {
-            cys();
+            ThrowInvalidPosition();
         }
 
         // The compared span is clipped to the characters left after _Off. Length 10, _Off 4 and
@@ -681,7 +681,7 @@ internal partial class Module1
             length = _N0;
         }
 
-        uint comparison = (uint)CompareBytes((sbyte*)((nint)dhy(buffer) + (int)_Off), _Ptr, (length < _Count) ? length : _Count);
+        uint comparison = (uint)CompareBytes((sbyte*)((nint)GetCharacters(buffer) + (int)_Off), _Ptr, (length < _Count) ? length : _Count);
         // When the common prefix is equal, the shorter side orders first. "ab" against "abc"
         // returns -1, and equal lengths return 0.
         int result = ((comparison == 0) ? ((length < _Count) ? (-1) : ((length != _Count) ? 1 : 0)) : ((int)comparison));

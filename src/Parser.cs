@@ -47,12 +47,12 @@ internal partial class Module1
         PushBack(table, 16, entry);
     }
 
-    internal static unsafe TParserZmiena* hrl(TParser* parser, sbyte* p, int add)
+    internal static unsafe TParserZmiena* FindVariable(TParser* parser, sbyte* p, int add)
     {
         ParserVariableVector* variables = (ParserVariableVector*)((nint)parser + 400);
         for (uint i = 0; i < GetSize(variables); i++)
         {
-            if (CompareBytes((sbyte*)GetAt(variables, i), p, cxc(p) + 1) == 0)
+            if (CompareBytes((sbyte*)GetAt(variables, i), p, StringLength(p) + 1) == 0)
             {
                 return GetAt(variables, i);
             }
@@ -91,7 +91,7 @@ internal partial class Module1
 
         ReleaseVariables(parser);
         *(int*)((nint)parser + 56) = 0;
-        hro(parser);
+        ReadToken(parser);
         double value = ParseExpression(parser);
         if (*(int*)((nint)parser + 568) != 0)
         {
@@ -105,9 +105,9 @@ internal partial class Module1
     /// Reads the next token into offset 568: a number (256) into 64, a name (257) into the buffer at 28, an
     /// operator or bracket as its character, or 0 at the end of the text.
     /// </summary>
-    internal static unsafe void hro(TParser* parser)
+    internal static unsafe void ReadToken(TParser* parser)
     {
-        sbyte* text = dhy((StringBuffer*)parser);
+        sbyte* text = GetCharacters((StringBuffer*)parser);
         int position = *(int*)((nint)parser + 56);
         while (text[position] == ' ')
         {
@@ -156,22 +156,22 @@ internal partial class Module1
         *(int*)((nint)parser + 568) = token;
     }
 
-    internal static unsafe double hrq(TParser* parser)
+    internal static unsafe double ParseTerm(TParser* parser)
     {
-        hrd(parser);
+        BeginChain(parser);
         double value = ParseFactor(parser);
         while (true)
         {
             switch (*(int*)((nint)parser + 568))
             {
                 case 42:
-                    hro(parser);
-                    hrh(parser, &Multiply);
+                    ReadToken(parser);
+                    RecordOperator(parser, &Multiply);
                     value *= ParseFactor(parser);
                     continue;
                 case 47:
-                    hro(parser);
-                    hrh(parser, &Divide);
+                    ReadToken(parser);
+                    RecordOperator(parser, &Divide);
                     value /= ParseFactor(parser);
                     continue;
             }
@@ -179,7 +179,7 @@ internal partial class Module1
             break;
         }
 
-        hre(parser);
+        EndChain(parser);
         return value;
     }
 
@@ -191,15 +191,15 @@ internal partial class Module1
             case 256:
                 value = *(double*)((nint)parser + 64);
                 *(double*)((nint)PushNode(parser, 1, 0) + 8) = value;
-                hro(parser);
+                ReadToken(parser);
                 return value;
             case 40:
-                hro(parser);
+                ReadToken(parser);
                 value = ParseExpression(parser);
                 ExpectToken(parser, 41);
                 return value;
             case 45:
-                hro(parser);
+                ReadToken(parser);
                 value = ParseFactor(parser);
                 *(delegate*<double, double>*)((nint)PushNode(parser, 2, 1) + 8) = &Negate;
                 return Negate(value);
@@ -215,11 +215,11 @@ internal partial class Module1
     /// </summary>
     internal static unsafe double ParseName(TParser* parser)
     {
-        string name = new string(dhy((StringBuffer*)((nint)parser + 28)));
+        string name = new string(GetCharacters((StringBuffer*)((nint)parser + 28)));
         int oneArg = FindFunction(parser, 424);
         int twoArg = FindFunction(parser, 448);
-        TParserZmiena* variable = hrl(parser, dhy((StringBuffer*)((nint)parser + 28)), 0);
-        hro(parser);
+        TParserZmiena* variable = FindVariable(parser, GetCharacters((StringBuffer*)((nint)parser + 28)), 0);
+        ReadToken(parser);
         if (*(int*)((nint)parser + 568) != 40 || (oneArg == 0 && twoArg == 0))
         {
             if (variable == null)
@@ -231,7 +231,7 @@ internal partial class Module1
             return *(double*)((nint)variable + 16);
         }
 
-        hro(parser);
+        ReadToken(parser);
         double value = ParseExpression(parser);
         if (oneArg != 0)
         {
@@ -272,7 +272,7 @@ internal partial class Module1
             throw new FormatException("'" + (char)token + "' expected at " + *(int*)((nint)parser + 56));
         }
 
-        hro(parser);
+        ReadToken(parser);
     }
 
     /// <summary>
@@ -303,9 +303,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Opens a chain of operands with a kind-0 marker, which hre replaces with the chain's tree.
+    /// Opens a chain of operands with a kind-0 marker, which EndChain replaces with the chain's tree.
     /// </summary>
-    internal static unsafe void hrd(TParser* parser)
+    internal static unsafe void BeginChain(TParser* parser)
     {
         PushNode(parser, 0, 0);
     }
@@ -314,13 +314,13 @@ internal partial class Module1
     /// Records a binary operator: the tree so far becomes the left child of a node whose right child the next
     /// operand completes.
     /// </summary>
-    internal static unsafe void hrh(TParser* parser, delegate*<double, double, double> function)
+    internal static unsafe void RecordOperator(TParser* parser, delegate*<double, double, double> function)
     {
         CompletePending(parser);
         *(delegate*<double, double, double>*)((nint)PushNode(parser, 3, 1) + 8) = function;
     }
 
-    internal static unsafe void hre(TParser* parser)
+    internal static unsafe void EndChain(TParser* parser)
     {
         CompletePending(parser);
         TParser1Wyrazenie* tree = PopNode(parser);
@@ -365,7 +365,7 @@ internal partial class Module1
     internal static unsafe double ParsedFunction(double x)
     {
         sbyte* name = stackalloc sbyte[] { (sbyte)'x', 0 };
-        *(double*)((nint)hrl(Parser, name, 0) + 16) = x;
+        *(double*)((nint)FindVariable(Parser, name, 0) + 16) = x;
         return EvaluateExpressionTree(Parser, (TParser1Wyrazenie*)*(int*)GetAt((PointerVector*)((nint)Parser + 472), 0));
     }
 }

@@ -291,12 +291,12 @@ internal partial class Module1
     /// <summary>
     /// The characters stand inline at offset 4 while the capacity at 24 is below 16, else at the address held there.
     /// </summary>
-    internal static unsafe sbyte* dhy(StringBuffer* buffer)
+    internal static unsafe sbyte* GetCharacters(StringBuffer* buffer)
     {
         return *(int*)((nint)buffer + 24) < 16 ? (sbyte*)((nint)buffer + 4) : (sbyte*)*(int*)((nint)buffer + 4);
     }
 
-    internal static unsafe uint cxc(sbyte* _First)
+    internal static unsafe uint StringLength(sbyte* _First)
     {
         uint length = 0;
         while (_First[length] != 0)
@@ -307,7 +307,7 @@ internal partial class Module1
         return length;
     }
 
-    internal static void cys()
+    internal static void ThrowInvalidPosition()
     {
         throw new ArgumentOutOfRangeException(null, "invalid string position");
     }
@@ -329,8 +329,8 @@ internal partial class Module1
             *(int*)((nint)buffer + 4) = (int)@new(_Count + 1);
         }
 
-        Buffer.MemoryCopy(_Ptr, dhy(buffer), _Count, _Count);
-        dhy(buffer)[_Count] = 0;
+        Buffer.MemoryCopy(_Ptr, GetCharacters(buffer), _Count, _Count);
+        GetCharacters(buffer)[_Count] = 0;
         *(int*)((nint)buffer + 20) = (int)_Count;
     }
 }

@@ -14,7 +14,7 @@ public unsafe class ParserTests
     private void SetX(double x)
     {
         sbyte* name = stackalloc sbyte[] { (sbyte)'x', 0 };
-        *(double*)((nint)Module1.hrl(parser, name, 0) + 16) = x;
+        *(double*)((nint)Module1.FindVariable(parser, name, 0) + 16) = x;
     }
 
     private bool IsValidTree(TParser1Wyrazenie* wyr)
