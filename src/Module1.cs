@@ -350,7 +350,7 @@ internal partial class Module1
     /// to zero. Freeing before the resize matters, because the resize drops the only pointers to
     /// the trees.
     /// </summary>
-    internal static unsafe void ReleaseVariables(TParser* parser)
+    internal static unsafe void ReleaseExpressionTrees(TParser* parser)
     {
         for (int i = 0; i < (int)GetSize((PointerVector*)((nint)parser + 472)); i++)
         {
@@ -692,7 +692,7 @@ internal partial class Module1
     /// Returns the capacity, measured up to the storage end at offset 20, not the used size. A list
     /// with no storage (null first pointer) reports 0.
     /// </summary>
-    internal static unsafe uint GetCount(Point2DVector* vector)
+    internal static unsafe uint GetCapacity(Point2DVector* vector)
     {
         uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
         return result;
@@ -777,7 +777,7 @@ internal partial class Module1
         return relay;
     }
 
-    internal static unsafe uint GetCount(DoubleVector* vector)
+    internal static unsafe uint GetCapacity(DoubleVector* vector)
     {
         uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 3));
         return result;
@@ -857,7 +857,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint GetCount(ParserVariableVector* vector)
+    internal static unsafe uint GetCapacity(ParserVariableVector* vector)
     {
         uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) / 24));
         return result;
@@ -924,7 +924,7 @@ internal partial class Module1
         return relay;
     }
 
-    internal static unsafe uint GetCount(OneArgFunctionVector* vector)
+    internal static unsafe uint GetCapacity(OneArgFunctionVector* vector)
     {
         uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
         return result;
@@ -990,7 +990,7 @@ internal partial class Module1
         return relay;
     }
 
-    internal static unsafe uint GetCount(TwoArgFunctionVector* vector)
+    internal static unsafe uint GetCapacity(TwoArgFunctionVector* vector)
     {
         uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
         return result;
@@ -1056,7 +1056,7 @@ internal partial class Module1
         return relay;
     }
 
-    internal static unsafe uint GetCount(PointerVector* vector)
+    internal static unsafe uint GetCapacity(PointerVector* vector)
     {
         uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 2));
         return result;

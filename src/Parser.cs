@@ -89,7 +89,7 @@ internal partial class Module1
             throw new FormatException("f(x) is empty");
         }
 
-        ReleaseVariables(parser);
+        ReleaseExpressionTrees(parser);
         *(int*)((nint)parser + 56) = 0;
         ReadToken(parser);
         double value = ParseExpression(parser);

@@ -21,7 +21,7 @@ public unsafe class RuntimeTests
         *Module1.GetAt(doubles, 1) = 3.0;
         Module1.Resize(doubles, 5, 2.5);
         Assert.Equal(new[] { 1.5, 3.0, 2.5, 2.5, 2.5 }, new[] { *Module1.GetAt(doubles, 0), *Module1.GetAt(doubles, 1), *Module1.GetAt(doubles, 2), *Module1.GetAt(doubles, 3), *Module1.GetAt(doubles, 4) });
-        Assert.True(Module1.GetCount(doubles) >= 5);
+        Assert.True(Module1.GetCapacity(doubles) >= 5);
         Module1.Resize(doubles, 1);
         Assert.Equal(1u, Module1.GetSize(doubles));
         Assert.Equal(1.5, *Module1.GetAt(doubles, 0));
