@@ -9,8 +9,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int CompareBytes(sbyte* _First1, sbyte* _First2, uint _Count)
     {
-        int result = memcmp(_First1, _First2, _Count);
-        return result;
+        return memcmp(_First1, _First2, _Count);
     }
 
     /// <summary>
@@ -70,8 +69,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* PlacementAllocate(uint size, void* _Where)
     {
-        void* result = _Where;
-        return result;
+        return _Where;
     }
 
     internal static unsafe void delete(void* pointer, void* place)
@@ -121,24 +119,21 @@ internal partial class Module1
     {
         *(double*)point += *(double*)A;
         *(double*)((nint)point + 8) += *(double*)((nint)A + 8);
-        SizedBlock16* result = point;
-        return result;
+        return point;
     }
 
     internal static unsafe SizedBlock16* SubtractPoint(SizedBlock16* point, SizedBlock16* A)
     {
         *(double*)point -= *(double*)A;
         *(double*)((nint)point + 8) -= *(double*)((nint)A + 8);
-        SizedBlock16* result = point;
-        return result;
+        return point;
     }
 
     internal static unsafe SizedBlock16* AssignPoint(SizedBlock16* point, SizedBlock16* A)
     {
         *(double*)point = *(double*)A;
         *(double*)((nint)point + 8) = *(double*)((nint)A + 8);
-        SizedBlock16* result = point;
-        return result;
+        return point;
     }
 
     /// <summary>
@@ -148,15 +143,13 @@ internal partial class Module1
     internal static unsafe SizedBlock16* SumPoints(SizedBlock16* point, SizedBlock16* A, SizedBlock16* B)
     {
         SetPoint(point, *(double*)A + *(double*)B, *(double*)((nint)A + 8) + *(double*)((nint)B + 8));
-        SizedBlock16* result = point;
-        return result;
+        return point;
     }
 
     internal static unsafe SizedBlock16* DifferencePoints(SizedBlock16* point, SizedBlock16* A, SizedBlock16* B)
     {
         SetPoint(point, *(double*)A - *(double*)B, *(double*)((nint)A + 8) - *(double*)((nint)B + 8));
-        SizedBlock16* result = point;
-        return result;
+        return point;
     }
 
     /// <summary>
@@ -165,8 +158,7 @@ internal partial class Module1
     internal static unsafe SizedBlock16* ScalePoint(SizedBlock16* point, double a, SizedBlock16* B)
     {
         SetPoint(point, a * *(double*)B, a * *(double*)((nint)B + 8));
-        SizedBlock16* result = point;
-        return result;
+        return point;
     }
 
     /// <summary>
@@ -311,38 +303,32 @@ internal partial class Module1
 
     internal static double Add(double a, double b)
     {
-        double result = a + b;
-        return result;
+        return a + b;
     }
 
     internal static double Subtract(double a, double b)
     {
-        double result = a - b;
-        return result;
+        return a - b;
     }
 
     internal static double Multiply(double a, double b)
     {
-        double result = a * b;
-        return result;
+        return a * b;
     }
 
     internal static double Divide(double a, double b)
     {
-        double result = a / b;
-        return result;
+        return a / b;
     }
 
     internal static double Negate(double a)
     {
-        double result = -a;
-        return result;
+        return -a;
     }
 
     internal static unsafe TParserZmiena* AddVariable(TParser* parser, sbyte* p)
     {
-        TParserZmiena* result = FindVariable(parser, p, 1);
-        return result;
+        return FindVariable(parser, p, 1);
     }
 
     /// <summary>
@@ -424,22 +410,19 @@ internal partial class Module1
 
     internal static double ConstantZero(double x)
     {
-        double result = 0.0;
-        return result;
+        return 0.0;
     }
 
     internal static double QuadraticFunction(double x)
     {
         // For x = 2 this gives 4 - 3 = 1. The roots are 0 and 1.5.
-        double result = x * x - 1.5 * x;
-        return result;
+        return x * x - 1.5 * x;
     }
 
     internal static double CosineFunction(double x)
     {
         // cos(x^5 - x). At x = 1 the argument is 0 and the value is 1.
-        double result = cos(x * x * x * x * x - x);
-        return result;
+        return cos(x * x * x * x * x - x);
     }
 
     internal static unsafe void RegisterQuadraticFunction()
@@ -495,15 +478,13 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int CompareBuffer(StringBuffer* buffer, sbyte* _Ptr)
     {
-        int result = CompareBuffer(buffer, 0u, (uint)(*(int*)((nint)buffer + 20)), _Ptr, StringLength(_Ptr));
-        return result;
+        return CompareBuffer(buffer, 0u, (uint)(*(int*)((nint)buffer + 20)), _Ptr, StringLength(_Ptr));
     }
 
     internal static unsafe Point2DIterator* GetBegin(Point2DVector* vector, Point2DIterator* buf)
     {
         InitializeIterator(buf, (SizedBlock16*)(*(int*)((nint)vector + 12)), (std._Container_base_aux*)vector);
-        Point2DIterator* result = buf;
-        return result;
+        return buf;
     }
 
     /// <summary>
@@ -513,8 +494,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint GetSize(Point2DVector* vector)
     {
-        uint result = (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 4);
-        return result;
+        return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 4);
     }
 
     /// <summary>
@@ -539,8 +519,7 @@ internal partial class Module1
 
     internal static unsafe uint GetSize(DoubleVector* vector)
     {
-        uint result = (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 3);
-        return result;
+        return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 3);
     }
 
     internal static unsafe double* GetAt(DoubleVector* vector, uint _Pos)
@@ -560,8 +539,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint GetSize(ParserVariableVector* vector)
     {
-        uint result = (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) / 24);
-        return result;
+        return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) / 24);
     }
 
     internal static unsafe TParserZmiena* GetAt(ParserVariableVector* vector, uint _Pos)
@@ -577,8 +555,7 @@ internal partial class Module1
 
     internal static unsafe uint GetSize(OneArgFunctionVector* vector)
     {
-        uint result = (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 4);
-        return result;
+        return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 4);
     }
 
     internal static unsafe TParserFunkcja1P* GetAt(OneArgFunctionVector* vector, uint _Pos)
@@ -594,8 +571,7 @@ internal partial class Module1
 
     internal static unsafe uint GetSize(TwoArgFunctionVector* vector)
     {
-        uint result = (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 4);
-        return result;
+        return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 4);
     }
 
     internal static unsafe TParserFunkcja2P* GetAt(TwoArgFunctionVector* vector, uint _Pos)
@@ -617,8 +593,7 @@ internal partial class Module1
 
     internal static unsafe uint GetSize(PointerVector* vector)
     {
-        uint result = (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 2);
-        return result;
+        return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) >> 2);
     }
 
     internal static unsafe TParser1Wyrazenie** GetAt(PointerVector* vector, uint _Pos)
@@ -694,15 +669,13 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint GetCapacity(Point2DVector* vector)
     {
-        uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
-        return result;
+        return (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
     }
 
     internal static unsafe Point2DIterator* GetEnd(Point2DVector* vector, Point2DIterator* buf)
     {
         InitializeIterator(buf, (SizedBlock16*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
-        Point2DIterator* result = buf;
-        return result;
+        return buf;
     }
 
     /// <summary>
@@ -779,15 +752,13 @@ internal partial class Module1
 
     internal static unsafe uint GetCapacity(DoubleVector* vector)
     {
-        uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 3));
-        return result;
+        return (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 3));
     }
 
     internal static unsafe DoubleVectorIterator* GetEnd(DoubleVector* vector, DoubleVectorIterator* buf)
     {
         InitializeIterator(buf, (double*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
-        DoubleVectorIterator* result = buf;
-        return result;
+        return buf;
     }
 
     internal static unsafe bool InitializeBuffer(DoubleVector* vector, uint _Capacity)
@@ -853,21 +824,18 @@ internal partial class Module1
     internal static unsafe Point2DIterator* AdvanceIterator(Point2DIterator* iterator, int _Off)
     {
         AdvanceIterator((VectorIteratorBase*)iterator, _Off);
-        Point2DIterator* result = iterator;
-        return result;
+        return iterator;
     }
 
     internal static unsafe uint GetCapacity(ParserVariableVector* vector)
     {
-        uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) / 24));
-        return result;
+        return (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) / 24));
     }
 
     internal static unsafe ParserVariableIterator* GetEnd(ParserVariableVector* vector, ParserVariableIterator* buf)
     {
         InitializeIterator(buf, (TParserZmiena*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
-        ParserVariableIterator* result = buf;
-        return result;
+        return buf;
     }
 
     internal static unsafe bool InitializeBuffer(ParserVariableVector* vector, uint _Capacity)
@@ -926,15 +894,13 @@ internal partial class Module1
 
     internal static unsafe uint GetCapacity(OneArgFunctionVector* vector)
     {
-        uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
-        return result;
+        return (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
     }
 
     internal static unsafe OneArgFunctionIterator* GetEnd(OneArgFunctionVector* vector, OneArgFunctionIterator* buf)
     {
         InitializeIterator(buf, (TParserFunkcja1P*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
-        OneArgFunctionIterator* result = buf;
-        return result;
+        return buf;
     }
 
     internal static unsafe bool InitializeBuffer(OneArgFunctionVector* vector, uint _Capacity)
@@ -992,15 +958,13 @@ internal partial class Module1
 
     internal static unsafe uint GetCapacity(TwoArgFunctionVector* vector)
     {
-        uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
-        return result;
+        return (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 4));
     }
 
     internal static unsafe TwoArgFunctionIterator* GetEnd(TwoArgFunctionVector* vector, TwoArgFunctionIterator* buf)
     {
         InitializeIterator(buf, (TParserFunkcja2P*)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
-        TwoArgFunctionIterator* result = buf;
-        return result;
+        return buf;
     }
 
     internal static unsafe bool InitializeBuffer(TwoArgFunctionVector* vector, uint _Capacity)
@@ -1058,15 +1022,13 @@ internal partial class Module1
 
     internal static unsafe uint GetCapacity(PointerVector* vector)
     {
-        uint result = (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 2));
-        return result;
+        return (uint)((0 == *(int*)((nint)vector + 12)) ? 0 : ((*(int*)((nint)vector + 20) - *(int*)((nint)vector + 12)) >> 2));
     }
 
     internal static unsafe PointerIterator* GetEnd(PointerVector* vector, PointerIterator* buf)
     {
         InitializeIterator(buf, (TParser1Wyrazenie**)(*(int*)((nint)vector + 16)), (std._Container_base_aux*)vector);
-        PointerIterator* result = buf;
-        return result;
+        return buf;
     }
 
     internal static unsafe bool InitializeBuffer(PointerVector* vector, uint _Capacity)
