@@ -269,8 +269,8 @@ internal partial class Module1
 
         for (int m = 0; m < count; m++)
         {
-            *(double*)((nint)x + m * 8) = *(double*)((nint)x + m * 8) / (0.5 * (double)count);
-            *(double*)((nint)y + m * 8) = *(double*)((nint)y + m * 8) / (0.5 * (double)count);
+            *(double*)((nint)x + m * 8) = *(double*)((nint)x + m * 8) / (0.5 * count);
+            *(double*)((nint)y + m * 8) = *(double*)((nint)y + m * 8) / (0.5 * count);
         }
     }
 
@@ -656,11 +656,10 @@ internal partial class Module1
             length = _N0;
         }
 
-        uint comparison = (uint)CompareBytes((sbyte*)((nint)GetCharacters(buffer) + (int)_Off), _Ptr, (length < _Count) ? length : _Count);
+        int comparison = CompareBytes((sbyte*)((nint)GetCharacters(buffer) + (int)_Off), _Ptr, (length < _Count) ? length : _Count);
         // When the common prefix is equal, the shorter side orders first. "ab" against "abc"
         // returns -1, and equal lengths return 0.
-        int result = ((comparison == 0) ? ((length < _Count) ? (-1) : ((length != _Count) ? 1 : 0)) : ((int)comparison));
-        return result;
+        return (comparison == 0) ? ((length < _Count) ? (-1) : ((length != _Count) ? 1 : 0)) : comparison;
     }
 
     /// <summary>
