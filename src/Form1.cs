@@ -110,7 +110,7 @@ namespace CalkowanieNumeryczne
             int n = WholeNumber(NBox, "n", 1, 10000000);
             SelectFunction();
             ResultLabel.Text = Module1.IntegrandSolverPointer(Module1.FunctionPointer, a, b, n).ToString(CultureInfo.InvariantCulture);
-            Point2DVector* points = (Point2DVector*)Module1.@new(24);
+            Point2DVector* points = (Point2DVector*)Module1.@new((uint)sizeof(Point2DVector));
             Module1.ConstructVector((std._Container_base_aux*)points);
             Module1.InitializeBuffer(points, (uint)n + 1);
             SizedBlock16 zero;
@@ -162,8 +162,8 @@ namespace CalkowanieNumeryczne
             int m = WholeNumber(MBox, "m", 1, 10);
             SelectFunction();
             uint count = 1u << m;
-            DoubleVector* re = (DoubleVector*)Module1.@new(24);
-            DoubleVector* im = (DoubleVector*)Module1.@new(24);
+            DoubleVector* re = (DoubleVector*)Module1.@new((uint)sizeof(DoubleVector));
+            DoubleVector* im = (DoubleVector*)Module1.@new((uint)sizeof(DoubleVector));
             Module1.ConstructVector((std._Container_base_aux*)re);
             Module1.InitializeBuffer(re, 0);
             Module1.ConstructVector((std._Container_base_aux*)im);

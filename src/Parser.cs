@@ -10,8 +10,8 @@ internal partial class Module1
 
     internal static unsafe TParser* CreateParser()
     {
-        TParser* parser = (TParser*)@new(572);
-        for (int i = 0; i < 572; i += 4)
+        TParser* parser = (TParser*)@new((uint)sizeof(TParser));
+        for (int i = 0; i < sizeof(TParser); i += 4)
         {
             *(int*)((nint)parser + i) = 0;
         }
@@ -281,7 +281,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe TParser1Wyrazenie* PushNode(TParser* parser, int kind, int children)
     {
-        TParser1Wyrazenie* wyr = (TParser1Wyrazenie*)@new(24);
+        TParser1Wyrazenie* wyr = (TParser1Wyrazenie*)@new((uint)sizeof(TParser1Wyrazenie));
         *(int*)wyr = kind;
         *(int*)((nint)wyr + 4) = 0;
         *(long*)((nint)wyr + 8) = 0;

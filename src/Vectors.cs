@@ -6,32 +6,32 @@ internal partial class Module1
 {
     internal static unsafe uint MaxSize(Point2DVector* vector)
     {
-        return 0x7FFFFFFF / 16;
+        return int.MaxValue / 16;
     }
 
     internal static unsafe uint MaxSize(DoubleVector* vector)
     {
-        return 0x7FFFFFFF / 8;
+        return int.MaxValue / 8;
     }
 
     internal static unsafe uint MaxSize(ParserVariableVector* vector)
     {
-        return 0x7FFFFFFF / 24;
+        return int.MaxValue / 24;
     }
 
     internal static unsafe uint MaxSize(OneArgFunctionVector* vector)
     {
-        return 0x7FFFFFFF / 16;
+        return int.MaxValue / 16;
     }
 
     internal static unsafe uint MaxSize(TwoArgFunctionVector* vector)
     {
-        return 0x7FFFFFFF / 16;
+        return int.MaxValue / 16;
     }
 
     internal static unsafe uint MaxSize(PointerVector* vector)
     {
-        return 0x7FFFFFFF / 4;
+        return int.MaxValue / 4;
     }
 
     internal static void ThrowVectorTooLong()
@@ -244,7 +244,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ConstructVector(std._Container_base_aux* vector)
     {
-        *(int*)vector = (int)AttachContainer((std._Aux_cont*)@new(4), vector);
+        *(int*)vector = (int)AttachContainer((std._Aux_cont*)@new((uint)sizeof(std._Aux_cont)), vector);
     }
 
     internal static unsafe void Resize(DoubleVector* vector, uint _Newsize, double _Val)

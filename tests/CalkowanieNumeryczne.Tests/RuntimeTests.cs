@@ -7,7 +7,7 @@ public unsafe class RuntimeTests
 {
     private static T* NewVector<T>() where T : unmanaged
     {
-        T* vector = (T*)Module1.@new(24);
+        T* vector = (T*)Module1.@new((uint)sizeof(T));
         Module1.ConstructVector((std._Container_base_aux*)vector);
         return vector;
     }
